@@ -17,7 +17,6 @@ using System.Reflection;
 using Microsoft.Win32;
 using System.Security.Policy;
 using IBM.Data.DB2;
-using EnvDTE;
 
 namespace IBM.Data.DB2 {
 	internal sealed class DB2NmpReg
