@@ -98,6 +98,7 @@ namespace IBM.Data.DB2 {
 				root.DeleteSubKey (subKey, false);
 				newsubKey = root.CreateSubKey (subKey);
 				newsubKey.SetValue ("", subKeyValue);
+				newsubKey.Close ();
 			}
 			catch (System.Security.SecurityException se)
 			{
@@ -195,7 +196,10 @@ namespace IBM.Data.DB2 {
 					Console.WriteLine ("Exception thrown when opening registry key: {0}", e);
 			}
 			if (key != null)
+			{
+				key.Close ();
 				return true;
+			}
 			else return false;
 		}
 

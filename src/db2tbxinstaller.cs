@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace IBM.Data.DB2
 {
@@ -109,7 +110,8 @@ namespace IBM.Data.DB2
       /// </summary>
       private void DeleteToolBoxTab( EnvDTE.ToolBoxTab tab, bool isDebug )
       {
-         foreach ( EnvDTE.ToolBoxItem tbitem in tab.ToolBoxItems )
+         // A copy of the items is walked, as each Delete changes the tab's live collection.
+         foreach ( EnvDTE.ToolBoxItem tbitem in tab.ToolBoxItems.Cast<EnvDTE.ToolBoxItem>().ToList() )
          {
             if ( tbitem.Name.Equals( _comps[0]._name ) )
             {
