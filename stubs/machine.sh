@@ -1,6 +1,6 @@
 #!/bin/sh
 # Stand-in for the Windows machine db2nmpreg runs on, laid out in the folder given as $1:
-#   registry/  Mono's registry files for MONO_REGISTRY_PATH: the DB2 install path, the .NET
+#   registry/  Mono's registry files for MONO_REGISTRY_PATH: the install path, the .NET
 #              framework and SDK roots with their POLICY v1.0 and v1.1 keys, Visual Studio 7.1
 #   sqllib/    the install, with placeholder provider files in Bin/netf10 and Bin/netf11
 #   Framework/, SDK/bin/   the framework v1.0.3705 and v1.1.4322 folders and the SDK root
