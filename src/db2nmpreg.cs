@@ -97,7 +97,7 @@ namespace IBM.Data.DB2 {
 				// prints a message so nothing is written.
 				root.DeleteSubKey (subKey, false);
 				newsubKey = root.CreateSubKey (subKey);
-				newsubKey.SetValue ("", subKeyValue);
+				newsubKey.SetValue (DB2Constants.KEY_NAME, subKeyValue);
 				newsubKey.Close ();
 			}
 			catch (System.Security.SecurityException se)
@@ -268,12 +268,12 @@ namespace IBM.Data.DB2 {
 			if (db2installPath == null || db2installPath == string.Empty)
 			{
 				Console.WriteLine ("Error:  Installation failed - Unable to find registry key value {0} : {1}. \n",
-					"SOFTWARE\\IBM\\DB2\\GLOBAL_PROFILE", "DB2PATH");
+					DB2Constants.DB2_PATH_KEY, DB2Constants.DB2_PATH_VALUE);
 				Environment.Exit (-1);
 			}
 			if(isDebug)
 				Console.WriteLine ("DB2 Path taken from registry key {0}: value {1} is {2}", 
-					"SOFTWARE\\IBM\\DB2\\GLOBAL_PROFILE", "DB2PATH", db2installPath);
+					DB2Constants.DB2_PATH_KEY, DB2Constants.DB2_PATH_VALUE, db2installPath);
 			return db2installPath;
 		}
 		
@@ -284,29 +284,29 @@ namespace IBM.Data.DB2 {
 			// InstallRoot comes back with a trailing separator, so the version folder can be
 			// appended directly. For example, "C:\WINDOWS\Microsoft.NET\Framework\" becomes
 			// "...\Framework\v1.0.3705".
-			frameworkPath = GetInstallPath (@"SOFTWARE\MICROSOFT\.NETFRAMEWORK", "InstallRoot");
+			frameworkPath = GetInstallPath (DB2Constants.FRAMEWORK_PATH_KEY, DB2Constants.FRAMEWORK_PATH_VALUE);
 			if ((frameworkPath == null) || (frameworkPath == String.Empty))
 			{
 				Console.WriteLine("Error:  Installation failed - Unable to find registry key value {0}: {1}. " +
 					"Please install the .NET Framework.\n",
-					@"SOFTWARE\MICROSOFT\.NETFRAMEWORK", "InstallRoot");
+					DB2Constants.FRAMEWORK_PATH_KEY, DB2Constants.FRAMEWORK_PATH_VALUE);
 				Environment.Exit(-1);
 			}
 			if(isDebug)
 				Console.WriteLine("frameworkPath:" + frameworkPath + "\n");
-			v10frameworkPath = frameworkPath + "v1.0.3705";
-			v11frameworkPath = frameworkPath + "v1.1.4322";
+			v10frameworkPath = frameworkPath + DB2Constants.FRAMEWORK_V10_DIR;
+			v11frameworkPath = frameworkPath + DB2Constants.FRAMEWORK_V11_DIR;
 			// A version counts as installed only when both its policy key and its folder exist.
 			// Only then is the separator appended, so the path strings are meaningful only when
 			// the matching flag is true.
-			if (CheckKey(@"SOFTWARE\MICROSOFT\.NETFRAMEWORK\POLICY\v1.0") && Directory.Exists(v10frameworkPath))
+			if (CheckKey(DB2Constants.FRAMEWORK_V10_KEY) && Directory.Exists(v10frameworkPath))
 			{
 				v10frameworkPath = v10frameworkPath + Path.DirectorySeparatorChar;
 				frameworkv10 = true;
 				if(isDebug)
 					Console.WriteLine(".NET v1.0 Framework is installed");
 			}
-			if (CheckKey(@"SOFTWARE\MICROSOFT\.NETFRAMEWORK\POLICY\v1.1") && Directory.Exists(v11frameworkPath))
+			if (CheckKey(DB2Constants.FRAMEWORK_V11_KEY) && Directory.Exists(v11frameworkPath))
 			{
 				v11frameworkPath = v11frameworkPath + Path.DirectorySeparatorChar;
 				frameworkv11 = true;
@@ -328,10 +328,10 @@ namespace IBM.Data.DB2 {
 			// The v1.0 SDK key is tried first. Falling back to the v1.1 key clears gacutilv10, so
 			// gacutil later runs with the v1.1 framework folder as its working directory. The
 			// return value is true for either SDK.
-			sdkPath = GetInstallPath (@"SOFTWARE\MICROSOFT\.NETFRAMEWORK", "sdkInstallRoot");
+			sdkPath = GetInstallPath (DB2Constants.FRAMEWORK_PATH_KEY, DB2Constants.SDK_V10_PATH_VALUE);
 			if ((sdkPath == null) || (sdkPath == String.Empty))
 			{
-				sdkPath = GetInstallPath (@"SOFTWARE\MICROSOFT\.NETFRAMEWORK", "sdkInstallRootv1.1");
+				sdkPath = GetInstallPath (DB2Constants.FRAMEWORK_PATH_KEY, DB2Constants.SDK_V11_PATH_VALUE);
 				if ((sdkPath == null) || (sdkPath == String.Empty))
 				{
 					if(isDebug)
@@ -402,7 +402,7 @@ namespace IBM.Data.DB2 {
 			}
 			string v10gacDllDirectory = systemRoot + Path.DirectorySeparatorChar + 
 				"Assembly" + Path.DirectorySeparatorChar + "GAC" + Path.DirectorySeparatorChar + 
-				"IBM.Data.DB2" + Path.DirectorySeparatorChar;
+				DB2Constants.DB2_ASSEMBLY_NAME + Path.DirectorySeparatorChar;
 			string v10gacDllFullPath = null;
 			string v11gacDllFile = null;
 			string v10gacDllFile = null;
@@ -411,7 +411,7 @@ namespace IBM.Data.DB2 {
 			string v11dllFile = null;
 			string v11gacPolicyDllDirectory = systemRoot + Path.DirectorySeparatorChar + 
 				"Assembly" + Path.DirectorySeparatorChar + "GAC" + Path.DirectorySeparatorChar + 
-				"policy.8.1.IBM.data.DB2" + Path.DirectorySeparatorChar;
+				DB2Constants.DB2_POLICY_NAME + Path.DirectorySeparatorChar;
 			string v11gacPolicyDllFullPath = null;
 			string v11gacNmpPolicyFile = null;
 			string v11policyDllPath = null;
@@ -425,8 +425,8 @@ namespace IBM.Data.DB2 {
 				if (frameworkv10)
 				{
 					v10gacDllFullPath = v10gacDllDirectory + "8.1.2.0__7c307b91aa13d208" + Path.DirectorySeparatorChar;
-					v10gacDllFile = v10gacDllFullPath + "IBM.Data.DB2.dll";
-					v10dllFile = v10dllPath + "IBM.Data.DB2.dll";
+					v10gacDllFile = v10gacDllFullPath + DB2Constants.DB2_ASSEMBLY_FILE_NAME;
+					v10dllFile = v10dllPath + DB2Constants.DB2_ASSEMBLY_FILE_NAME;
 					v10dinfo = new DirectoryInfo(v10gacDllFullPath);
 					if(isDebug)
 						Console.WriteLine("Provider dll will be copied from  {0} to {1}", v10dllFile, v10gacDllFile);
@@ -451,15 +451,15 @@ namespace IBM.Data.DB2 {
 					// version subfolder. For that reason unregistering deletes the common parent
 					// folder.
 					v11gacDllFullPath = v10gacDllDirectory + "8.1.2.1__7c307b91aa13d208" + Path.DirectorySeparatorChar;
-					v11gacDllFile = v11gacDllFullPath + "IBM.Data.DB2.dll";
+					v11gacDllFile = v11gacDllFullPath + DB2Constants.DB2_ASSEMBLY_FILE_NAME;
 					v10dinfo = new DirectoryInfo(v11gacDllFullPath);
 					v11gacPolicyDllDirectory = v11gacPolicyDllDirectory + "0.0.0.0__7c307b91aa13d208" + Path.DirectorySeparatorChar;
-					v11gacPolicyDllFullPath = v11gacPolicyDllDirectory + "policy.8.1.IBM.data.DB2.dll";
-					v11gacNmpPolicyFile = v11gacPolicyDllDirectory + "nmpPolicy81.xml";
+					v11gacPolicyDllFullPath = v11gacPolicyDllDirectory + DB2Constants.DB2_POLICY_FILE_NAME;
+					v11gacNmpPolicyFile = v11gacPolicyDllDirectory + DB2Constants.DB2_POLICY_XML_FILE_NAME;
 					v11dinfo = new DirectoryInfo(v11gacPolicyDllDirectory);
-					v11dllFile = v11dllPath + "IBM.Data.DB2.dll";
-					v11policyDllPath = v11dllPath + "policy.8.1.IBM.data.DB2.dll";
-					v11configFile = v11dllPath + "nmpPolicy81.xml";
+					v11dllFile = v11dllPath + DB2Constants.DB2_ASSEMBLY_FILE_NAME;
+					v11policyDllPath = v11dllPath + DB2Constants.DB2_POLICY_FILE_NAME;
+					v11configFile = v11dllPath + DB2Constants.DB2_POLICY_XML_FILE_NAME;
 					if (isDebug)
 					{
 						Console.WriteLine("Provider dll will be copied from  {0} to {1}", v11dllFile, v11gacDllFile);
@@ -602,15 +602,15 @@ namespace IBM.Data.DB2 {
 			if (bBreak)
 				Debugger.Break();
 
-			db2Path = db2nmpreg.GetDB2Path ("SOFTWARE\\IBM\\DB2\\GLOBAL_PROFILE", "DB2PATH");
+			db2Path = db2nmpreg.GetDB2Path (DB2Constants.DB2_PATH_KEY, DB2Constants.DB2_PATH_VALUE);
 			db2InstPath = db2Path;
 			// db2Path already ends with a separator, so this yields "...\Bin\". db2InstPath keeps
 			// the root for the help file path.
 			db2Path = db2Path + "Bin" + Path.DirectorySeparatorChar;
 			db2nmpreg.GetFrameworkPaths (ref v10frameworkPath, ref frameworkv10, ref v11frameworkPath, ref frameworkv11);
 			sdkInstalledv10 = db2nmpreg.GetSDKPath (ref sdkPath);
-			vsnetv10 = db2nmpreg.GetVSNetPath(@"SOFTWARE\MICROSOFT\VisualStudio\7.0", "InstallDir", "2002");
-			vsnetv11 = db2nmpreg.GetVSNetPath(@"SOFTWARE\MICROSOFT\VisualStudio\7.1", "InstallDir", "2003");
+			vsnetv10 = db2nmpreg.GetVSNetPath(DB2Constants.VSNET2002_PATH_KEY, DB2Constants.VSNET_KEY_NAME, DB2Constants.VSNET2002_VERSION);
+			vsnetv11 = db2nmpreg.GetVSNetPath(DB2Constants.VSNET2003_PATH_KEY, DB2Constants.VSNET_KEY_NAME, DB2Constants.VSNET2003_VERSION);
 			if (!vsnetv11 && !vsnetv10)
 				vsnet = false;
 			
@@ -618,19 +618,19 @@ namespace IBM.Data.DB2 {
 			{
 				// gacutil is searched in a fixed order: the SDK bin folder first, then the v1.0
 				// framework, then v1.1. If none is found, the manual copy path is used instead.
-				if ((sdkInstalledv10) && File.Exists(sdkPath + "gacutil.exe"))
+				if ((sdkInstalledv10) && File.Exists(sdkPath + DB2Constants.GACUTIL))
 				{
 					if (isDebug)
 						Console.WriteLine("use  gac in " + sdkPath);
 					gacutilPath = sdkPath;
 				}
-				else if (frameworkv10 && File.Exists(v10frameworkPath + "gacutil.exe"))
+				else if (frameworkv10 && File.Exists(v10frameworkPath + DB2Constants.GACUTIL))
 				{
 					if (DB2NmpReg.isDebug)
 						Console.WriteLine("use gac in "+v10frameworkPath);
 					gacutilPath = v10frameworkPath;
 				}
-				else if (frameworkv11 && File.Exists(v11frameworkPath + "gacutil.exe"))
+				else if (frameworkv11 && File.Exists(v11frameworkPath + DB2Constants.GACUTIL))
 				{
 					if (DB2NmpReg.isDebug)
 						Console.WriteLine("use gac in "+v11frameworkPath);
@@ -656,22 +656,22 @@ namespace IBM.Data.DB2 {
 			}
 			if (frameworkv10)
 			{
-				v10dllPath = db2Path + "netf10" + Path.DirectorySeparatorChar;
+				v10dllPath = db2Path + DB2Constants.NET_V10_DIRECTORY + Path.DirectorySeparatorChar;
 				if (isDebug)
 					Console.WriteLine("v1.0 dllpath: {0}", v10dllPath);
 			}
 			if (frameworkv11)
 			{
-				 v11dllPath = db2Path + "netf11" + Path.DirectorySeparatorChar;
+				 v11dllPath = db2Path + DB2Constants.NET_V11_DIRECTORY + Path.DirectorySeparatorChar;
 				if (isDebug)
 					Console.WriteLine("v1.1 dllpath: {0}", v11dllPath);
 			}
 			// The paths are quoted because install folders may contain spaces. When a framework is
 			// missing, its dll path is null and the string holds only the quoted file name, but
 			// these strings are used only under the matching framework flag.
-			String v10filename = String.Format("\"{0}{1}\"", v10dllPath, "IBM.Data.DB2.dll");
-			String v11filename = String.Format("\"{0}{1}\"", v11dllPath, "IBM.Data.DB2.dll");
-			String v11policyName = String.Format("\"{0}{1}\"", v11dllPath, "policy.8.1.IBM.data.DB2.dll");
+			String v10filename = String.Format("\"{0}{1}\"", v10dllPath, DB2Constants.DB2_ASSEMBLY_FILE_NAME);
+			String v11filename = String.Format("\"{0}{1}\"", v11dllPath, DB2Constants.DB2_ASSEMBLY_FILE_NAME);
+			String v11policyName = String.Format("\"{0}{1}\"", v11dllPath, DB2Constants.DB2_POLICY_FILE_NAME);
 			if (!uninstall)
 			{
 				// REGISTER
@@ -681,13 +681,13 @@ namespace IBM.Data.DB2 {
 						Console.WriteLine("Create Registry key for VS NET 2002");
 					// The assembly-folder key's default value points the IDE at the folder holding
 					// the provider for that framework version.
-					db2nmpreg.RegisterKey(@"SOFTWARE\Microsoft\VisualStudio\7.0\AssemblyFolders\IBM DB2 .NET Data Provider\", v10dllPath);
+					db2nmpreg.RegisterKey(DB2Constants.DB2_VS70_REGISTRY_KEY, v10dllPath);
 				}
 				if (vsnetv11)
 				{
 					if (isDebug)
 						Console.WriteLine ("Create Registry key for VS NET 2003");
-					db2nmpreg.RegisterKey(@"SOFTWARE\Microsoft\VisualStudio\7.1\AssemblyFolders\IBM DB2 .NET Data Provider\", v11dllPath);
+					db2nmpreg.RegisterKey(DB2Constants.DB2_VS71_REGISTRY_KEY, v11dllPath);
 				}
 				if(isDebug)
 					Console.WriteLine("Register assembly in gac");
@@ -699,13 +699,13 @@ namespace IBM.Data.DB2 {
 					aspArgs = "/if "+v11filename+" /nologo" + (verbose ? "" : " /silent");
 					String policyArgs = "/if "+v11policyName+" /nologo" + (verbose ? "" : " /silent");
 					if (frameworkv10)
-						db2nmpreg.RunExecutable("gacutil.exe", gacutilPath, (gacutilv10 ? v10frameworkPath : v11frameworkPath), 
+						db2nmpreg.RunExecutable(DB2Constants.GACUTIL, gacutilPath, (gacutilv10 ? v10frameworkPath : v11frameworkPath), 
 							psArgs, true, false);
 					if (frameworkv11)
 					{
-						db2nmpreg.RunExecutable("gacutil.exe", gacutilPath, (gacutilv10 ? v10frameworkPath : v11frameworkPath), 
+						db2nmpreg.RunExecutable(DB2Constants.GACUTIL, gacutilPath, (gacutilv10 ? v10frameworkPath : v11frameworkPath), 
 							aspArgs, true, false);
-						db2nmpreg.RunExecutable("gacutil.exe", gacutilPath, (gacutilv10 ? v10frameworkPath : v11frameworkPath), 
+						db2nmpreg.RunExecutable(DB2Constants.GACUTIL, gacutilPath, (gacutilv10 ? v10frameworkPath : v11frameworkPath), 
 							policyArgs, true, false);
 					}
 				}
@@ -718,7 +718,7 @@ namespace IBM.Data.DB2 {
 					else aspArgs = null;
 					// checkErrors is false and checkFile is true here, so a missing or failing
 					// batch file does not stop the setup.
-					db2nmpreg.RunExecutable("db2vsrgx.bat", db2Path, db2Path, aspArgs, false, true);
+					db2nmpreg.RunExecutable(DB2Constants.DB2_VSNET_TOOLS_REG, db2Path, db2Path, aspArgs, false, true);
 					
 					// Install tools
 					try
@@ -758,20 +758,20 @@ namespace IBM.Data.DB2 {
 				{
 					psArgs = db2InstPath + @"tools" + Path.DirectorySeparatorChar 
 						+ @"vsnet" + Path.DirectorySeparatorChar + @"help" + Path.DirectorySeparatorChar
-						+ @"DB2DataProviderHelpReg.xml";
+						+ DB2Constants.DB2_NET_HELP_REG_FILE;
 					psArgs = String.Format("\"{0}\"", psArgs) + " -r";
 					if (verbose)
 						psArgs = psArgs + " -v";
-					db2nmpreg.RunExecutable("db2vshelpreg.exe", db2Path, db2Path, psArgs, true, true);
+					db2nmpreg.RunExecutable(DB2Constants.DB2_NET_HELP_REG, db2Path, db2Path, psArgs, true, true);
 				}
 			}
 			else
 			{
 				// UNREGISTER
 				if (vsnetv10)
-					keyDeletedv10 = db2nmpreg.DeleteKey (@"SOFTWARE\Microsoft\VisualStudio\7.0\AssemblyFolders\IBM DB2 .NET Data Provider\");
+					keyDeletedv10 = db2nmpreg.DeleteKey (DB2Constants.DB2_VS70_REGISTRY_KEY);
 				if (vsnetv11)
-					keyDeletedv11 = db2nmpreg.DeleteKey (@"SOFTWARE\Microsoft\VisualStudio\7.1\AssemblyFolders\IBM DB2 .NET Data Provider\");
+					keyDeletedv11 = db2nmpreg.DeleteKey (DB2Constants.DB2_VS71_REGISTRY_KEY);
 				if (DB2NmpReg.isDebug)
 					Console.WriteLine("keyDeletedv10: {0}, keyDeletedv11: {1}", keyDeletedv10, keyDeletedv11);
 				if (sdkInstalledv10)
@@ -782,13 +782,13 @@ namespace IBM.Data.DB2 {
 					if (!gacutilNotFound && !noGacUtil)
 					{
 						if (frameworkv10)
-							db2nmpreg.RunExecutable("gacutil.exe", gacutilPath, (gacutilv10 ? v10frameworkPath : v11frameworkPath), 
+							db2nmpreg.RunExecutable(DB2Constants.GACUTIL, gacutilPath, (gacutilv10 ? v10frameworkPath : v11frameworkPath), 
 								psArgs, true, false);
 						if (frameworkv11)
 						{
-							db2nmpreg.RunExecutable("gacutil.exe", gacutilPath, (gacutilv10 ? v10frameworkPath : v11frameworkPath), 
+							db2nmpreg.RunExecutable(DB2Constants.GACUTIL, gacutilPath, (gacutilv10 ? v10frameworkPath : v11frameworkPath), 
 								aspArgs, true, false);
-							db2nmpreg.RunExecutable("gacutil.exe", gacutilPath, (gacutilv10 ? v10frameworkPath : v11frameworkPath), 
+							db2nmpreg.RunExecutable(DB2Constants.GACUTIL, gacutilPath, (gacutilv10 ? v10frameworkPath : v11frameworkPath), 
 								policyArgs, true, false);
 						}
 					}
@@ -796,11 +796,11 @@ namespace IBM.Data.DB2 {
 						db2nmpreg.RegisterAssembly (frameworkv10, frameworkv11, v10dllPath, v11dllPath, true);
 					psArgs = db2InstPath + @"tools" + Path.DirectorySeparatorChar 
 						+ @"vsnet" + Path.DirectorySeparatorChar + @"help" + Path.DirectorySeparatorChar
-						+ @"DB2DataProviderHelpReg.xml";
+						+ DB2Constants.DB2_NET_HELP_REG_FILE;
 					psArgs = String.Format("\"{0}\"", psArgs) + " -u";
 					if (verbose)
 						psArgs = psArgs + " -v";
-					db2nmpreg.RunExecutable("db2vshelpreg.exe", db2Path, db2Path, psArgs, true, true);
+					db2nmpreg.RunExecutable(DB2Constants.DB2_NET_HELP_REG, db2Path, db2Path, psArgs, true, true);
 				}
 				if (vsnet)
 				{
@@ -813,7 +813,7 @@ namespace IBM.Data.DB2 {
 						else aspArgs = null;
 						try
 						{
-							db2nmpreg.RunExecutable("db2vsurgx.bat", db2Path, db2Path, aspArgs, false, true);
+							db2nmpreg.RunExecutable(DB2Constants.DB2_VSNET_TOOLS_UREG, db2Path, db2Path, aspArgs, false, true);
 						}
 						catch (Exception e)
 						{
@@ -831,16 +831,16 @@ namespace IBM.Data.DB2 {
 						// /uf removes the assembly by name and exact version, so the v1.0 and v1.1
 						// builds are uninstalled separately.
 						aspArgs = "/uf IBM.Data.DB2,Version=8.1.2.0 /nologo"+(verbose ? "" : " /silent");
-						db2nmpreg.RunExecutable("gacutil.exe", gacutilPath, (gacutilv10 ? v10frameworkPath : v11frameworkPath), 
+						db2nmpreg.RunExecutable(DB2Constants.GACUTIL, gacutilPath, (gacutilv10 ? v10frameworkPath : v11frameworkPath), 
 							aspArgs, true, false);
 					}
 					if (frameworkv11)
 					{
 						aspArgs = "/uf IBM.Data.DB2,Version=8.1.2.1 /nologo"+(verbose ? "" : " /silent");
 						String policyArgs = "/uf policy.8.1.IBM.data.DB2 /nologo"+(verbose ? "" : " /silent");
-						db2nmpreg.RunExecutable("gacutil.exe", gacutilPath, (gacutilv10 ? v10frameworkPath : v11frameworkPath), 
+						db2nmpreg.RunExecutable(DB2Constants.GACUTIL, gacutilPath, (gacutilv10 ? v10frameworkPath : v11frameworkPath), 
 							aspArgs, true, false);
-						db2nmpreg.RunExecutable("gacutil.exe", gacutilPath, (gacutilv10 ? v10frameworkPath : v11frameworkPath), 
+						db2nmpreg.RunExecutable(DB2Constants.GACUTIL, gacutilPath, (gacutilv10 ? v10frameworkPath : v11frameworkPath), 
 							policyArgs, true, false);
 					}
 				}
