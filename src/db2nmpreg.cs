@@ -531,7 +531,7 @@ namespace IBM.Data.DB2 {
 			string v11dllPath = null;
 			bool verbose = false;
 			bool uninstall = false;
-			bool sdkInstalledv10 = false;
+			bool sdkInstalled = false;
 			bool frameworkv10 = false;
 			bool frameworkv11 = false;
 			bool env = true;
@@ -608,7 +608,7 @@ namespace IBM.Data.DB2 {
 			// the root for the help file path.
 			db2Path = db2Path + "Bin" + Path.DirectorySeparatorChar;
 			db2nmpreg.GetFrameworkPaths (ref v10frameworkPath, ref frameworkv10, ref v11frameworkPath, ref frameworkv11);
-			sdkInstalledv10 = db2nmpreg.GetSDKPath (ref sdkPath);
+			sdkInstalled = db2nmpreg.GetSDKPath (ref sdkPath);
 			vsnetv10 = db2nmpreg.GetVSNetPath(DB2Constants.VSNET2002_PATH_KEY, DB2Constants.VSNET_KEY_NAME, DB2Constants.VSNET2002_VERSION);
 			vsnetv11 = db2nmpreg.GetVSNetPath(DB2Constants.VSNET2003_PATH_KEY, DB2Constants.VSNET_KEY_NAME, DB2Constants.VSNET2003_VERSION);
 			if (!vsnetv11 && !vsnetv10)
@@ -618,7 +618,7 @@ namespace IBM.Data.DB2 {
 			{
 				// gacutil is searched in a fixed order: the SDK bin folder first, then the v1.0
 				// framework, then v1.1. If none is found, the manual copy path is used instead.
-				if ((sdkInstalledv10) && File.Exists(sdkPath + DB2Constants.GACUTIL))
+				if ((sdkInstalled) && File.Exists(sdkPath + DB2Constants.GACUTIL))
 				{
 					if (isDebug)
 						Console.WriteLine("use  gac in " + sdkPath);
@@ -754,7 +754,7 @@ namespace IBM.Data.DB2 {
 				}
 				// Help is registered only when an SDK path was found, and a failing help tool ends
 				// the program.
-				if (sdkInstalledv10)
+				if (sdkInstalled)
 				{
 					psArgs = db2InstPath + @"tools" + Path.DirectorySeparatorChar 
 						+ @"vsnet" + Path.DirectorySeparatorChar + @"help" + Path.DirectorySeparatorChar
@@ -774,7 +774,7 @@ namespace IBM.Data.DB2 {
 					keyDeletedv11 = db2nmpreg.DeleteKey (DB2Constants.DB2_VS71_REGISTRY_KEY);
 				if (DB2NmpReg.isDebug)
 					Console.WriteLine("keyDeletedv10: {0}, keyDeletedv11: {1}", keyDeletedv10, keyDeletedv11);
-				if (sdkInstalledv10)
+				if (sdkInstalled)
 				{
 					psArgs = "/i "+v10filename+" /nologo" + (verbose ? "" : " /silent");
 					aspArgs = "/i "+v11filename+" /nologo" + (verbose ? "" : " /silent");
