@@ -75,7 +75,7 @@ namespace IBM.Data.DB2
          // Starts a new automation instance; Close must be called, or it keeps running.
          _dte = (EnvDTE.DTE) Activator.CreateInstance(type,true);
          // The toolbox object is reached through its tool window.
-         _win = (EnvDTE.Window) _dte.Windows.Item( EnvDTE.Constants.vsWindowKindToolbox );
+         _win = _dte.Windows.Item( EnvDTE.Constants.vsWindowKindToolbox );
          _tbx = (EnvDTE.ToolBox) _win.Object;
          _dte.ExecuteCommand( "View.PropertiesWindow", "" );
          _path = path;
